@@ -146,7 +146,7 @@ namespace Assets.GameEngine
 
         private static void LoadState()
         {
-            if (TalroDor.social.LeaderboardManager.IsAuthenticated)
+            if (global::TalroDor.social.LeaderboardManager.IsAuthenticated)
             {
                 LogSerialization("LoadState from cloud");
                 // The true argument asks for both conflicting copies' data to be prefetched, which
@@ -166,7 +166,7 @@ namespace Assets.GameEngine
 
         internal static void EnsureCloudStateLoaded()
         {
-            if (!_isCloudDataLoadRequested && TalroDor.social.LeaderboardManager.IsAuthenticated)
+            if (!_isCloudDataLoadRequested && global::TalroDor.social.LeaderboardManager.IsAuthenticated)
             {
                 LogSerialization("EnsureCloudStateLoaded");
                 // The flag is set before loading, so the cloud load starts at most once per
@@ -206,7 +206,7 @@ namespace Assets.GameEngine
             // The local write is synchronous and always happens. The cloud write only starts here
             // and completes later through OnSavedStateOpened.
             SaveStateLocal();
-            if (TalroDor.social.LeaderboardManager.IsAuthenticated)
+            if (global::TalroDor.social.LeaderboardManager.IsAuthenticated)
             {
                 LogSerialization("Trying to open saved game from cloud");
                 PlayGamesPlatform.Instance.SavedGame.OpenWithManualConflictResolution(
