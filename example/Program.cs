@@ -50,7 +50,7 @@ void PrintState()
         Console.WriteLine($"  {skin.Name}: {skin.CoinsPrice} coins, store {skin.IapPrice}{(Iap.OwnsSkin(skin.Name) ? ", owned" : "")}");
     }
     Console.WriteLine($"level unlocked: {Iap.LevelUnlocked}, last played: {Iap.LastLevelPlayed}");
-    Console.WriteLine($"stars: {string.Join(" ", rate.stars.Select(star => star.GetComponent<Image>().color.a))}, particles: {particles.time:0.###} s");
+    Console.WriteLine($"stars: {string.Join(" ", rate.stars.Select(star => star.GetComponent<Image>().color.a))}, particles: {particles.time:0.###} s{(particles.isPaused ? ", paused" : "")}");
 }
 
 void Tap(string[] words)

@@ -97,6 +97,15 @@ namespace Tests
         }
 
         [Fact]
+        public void StateFirstReadAfterSignInIsTheLocalSave()
+        {
+            Iap.TopUpCoins(300, true);
+            DropIapState();
+            LeaderboardManager.Init();
+            Assert.Equal(300, Iap.GetCoinsBalance());
+        }
+
+        [Fact]
         public void CloudSkinThatIsNotOwnedFallsBackToClassic()
         {
             Iap.GetCoinsBalance();

@@ -69,7 +69,7 @@ namespace Tests
         }
 
         [Fact]
-        public void PausedParticlesMoveOnUnscaledTime()
+        public void PausedParticlesMoveOnUnscaledTimeAndPlayAgainOnResume()
         {
             var effect = new GameObject("Effect");
             var particles = effect.AddComponent<ParticleSystem>();
@@ -82,6 +82,10 @@ namespace Tests
             Time.timeScale = 0;
             effect.SendMessage("Update");
             Assert.Equal(0.5f, particles.time);
+            Assert.True(particles.isPaused);
+            Time.timeScale = 1;
+            effect.SendMessage("Update");
+            Assert.False(particles.isPaused);
         }
 
         private static void Send(GameObject[] scene, string message)

@@ -55,12 +55,21 @@ namespace UnityEngine
     {
         public float time { get; set; }
 
+        public bool isPaused { get; private set; }
+
         /// <summary>
-        /// Moves the particles on by t seconds, from the start when restart is set.
+        /// Moves the particles on by t seconds, from the start when restart is set, and leaves
+        /// them paused.
         /// </summary>
         public void Simulate(float t, bool withChildren, bool restart)
         {
             time = (restart ? 0 : time) + t;
+            isPaused = true;
+        }
+
+        public void Play()
+        {
+            isPaused = false;
         }
     }
 }

@@ -118,8 +118,8 @@ namespace Assets.GameEngine
 
         private static IapState _state;
         /// <summary>
-        /// Loaded lazily on first access. The local path assigns _state synchronously, but the
-        /// signed-in path only starts an asynchronous cloud open.
+        /// Loaded lazily on first access from the local save, and when signed in the cloud copy is
+        /// merged in later, once per session.
         /// </summary>
         private static IapState State
         {
@@ -127,7 +127,8 @@ namespace Assets.GameEngine
             {
                 if (_state == null)
                 {
-                    LoadState();
+                    LoadStateLocal();
+                    EnsureCloudStateLoaded();
                 }
                 return _state;
             }
@@ -291,11 +292,11 @@ namespace Assets.GameEngine
             {
                 if (!isSaving)
                 {
-                    SaveStateLocal();
+                    LoadStateLocal();
                 }
                 else
                 {
-                    LoadStateLocal();
+                    SaveStateLocal();
                 }
             }
         }
@@ -325,7 +326,7 @@ namespace Assets.GameEngine
         {
             // On failure or an empty payload, local state is left as is and _isCloudDataLoaded
             // stays false.
-            if (status == SavedGameRequestStatus.Success && savedData.Length > 0)
+            if (status == SavedGameRequestStatus.Success && savedData.GetCountSafe() > 0)
             {
                 string json = System.Text.UTF8Encoding.UTF8.GetString(savedData);
                 LogSerialization("OnSavedStateDataRead " + json);
@@ -719,7 +720,8 @@ namespace Assets.GameEngine
             Debug.Log("PurchaseFailedEvent " + errorMessage + ", cancelled by user: " + cancelledByUser);
 
             IapInProgress = false;
-            // The failure event carries no product id, so the last requested id is reported.
+            // The failure event carries no product id, so the id of the purchase in progress is
+            // reported.
             OnPurchaseDone(_lastProductId, success: false, cancelledByUser: cancelledByUser, errorMessage: errorMessage);
         }
 
@@ -779,9 +781,6 @@ namespace Assets.GameEngine
 
         private static void PurchaseProduct(string productId)
         {
-            // This is set even when the request is rejected below, so a later failure reports the
-            // newest requested id.
-            _lastProductId = productId;
             if (IapInProgress)
             {
                 // A second request while one is open is refused with a null product id.
@@ -789,6 +788,8 @@ namespace Assets.GameEngine
             }
             else
             {
+                // Kept for the failure event, which carries no product id.
+                _lastProductId = productId;
                 IapInProgress = true;
                 GoogleIAB.purchaseProduct(productId);
             }

@@ -15,10 +15,14 @@ namespace Assets.GameEngine.Misc
         public void Update()
         {
             // While time is paused near zero, particles are stepped with real time so effects keep
-            // moving.
+            // moving. Simulate leaves the system paused, so it plays again once time runs.
             if (Time.timeScale < 0.01f)
             {
                 _particles.Simulate(Time.unscaledDeltaTime, withChildren: true, restart: false);
+            }
+            else if (_particles.isPaused)
+            {
+                _particles.Play();
             }
         }
     }
